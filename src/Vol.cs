@@ -1,0 +1,8 @@
+namespace MiniWERServer
+{
+    class Vol
+    {
+
+
+    }
+}
