@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using MiniWERServer;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    [CollectionDefinition("Program")]
+    public class Program_Collection : ICollectionFixture<Program_Run>
+    {
+    }
+
+    // Starts the program once for all tests, as Program.Main does: Form1 under Application.Run on its own thread.
+    public class Program_Run : IDisposable
+    {
+        public const string Password = "test_pwd";
+        internal static Form1 Form;
+        public static string Folder = AppDomain.CurrentDomain.BaseDirectory;
+
+        public Program_Run()
+        {
+            Directory.SetCurrentDirectory(Folder);
+            RegistryKey Key = Registry.CurrentUser.CreateSubKey("Software\\GIGABYTE\\CTU");
+            Key.SetValue("PWD", Password);
+            Key.Close();
+            Form = Start_Form();
+            Wait_Log("Listening...");
+        }
+
+        public void Dispose()
+        {
+            Form.Invoke(new MethodInvoker(Form.Close));
+        }
+
+        static Form1 Start_Form()
+        {
+            Form1 New_Form = null;
+            ManualResetEvent Loaded = new ManualResetEvent(false);
+            Thread Form_Thread = new Thread(delegate ()
+            {
+                New_Form = new Form1();
+                New_Form.Load += delegate { Loaded.Set(); };
+                Application.Run(New_Form);
+            });
+            Form_Thread.SetApartmentState(ApartmentState.STA);
+            Form_Thread.IsBackground = true;
+            Form_Thread.Start();
+            Loaded.WaitOne();
+            return New_Form;
+        }
+
+        public static string Log()
+        {
+            return (string)Form.Invoke(new Func<string>(delegate () { return Form.Log_Box.Text; }));
+        }
+
+        public static void Wait_Log(string Text)
+        {
+            for (int i = 0; i < 300 && Log().IndexOf(Text) == -1; i++) Thread.Sleep(100);
+            Assert.Contains(Text, Log());
+        }
+
+        public static string Get(string Path)
+        {
+            return new WebClient().DownloadString("http://127.0.0.1:18080" + Path);
+        }
+
+        public static string Post(string Body)
+        {
+            return new WebClient().UploadString("http://127.0.0.1:18080/", Body);
+        }
+
+        public static string Page(string Name)
+        {
+            return File.ReadAllText(Path.Combine(Folder, "WWWRoot", Name));
+        }
+
+        public static void Login()
+        {
+            Assert.Equal(Page("index.html"), Post("CMD=6&PWD=" + Password + "&GOTO=index.html"));
+        }
+    }
+}
