@@ -561,17 +561,17 @@ namespace MiniWERServer
 
                                                 while (Fre_value_asd != 0)
                                                 {
+                                                    if (Fre_value == Fre_value_asd)
+                                                    {
+                                                        Get_F("SetFA ", agp_pcie_index);
+                                                        Invok("Set AGP/PCIE to " + Fre_value.ToString() + " MHZ\r\n");
+                                                        break;
+                                                    }
                                                     agp_pcie_index++;
                                                     Tmp_Str_asd = Get_F("GetFAT ", agp_pcie_index).ToString();
                                                     Int32.TryParse(Tmp_Str_asd, out Fre_value_asd);
                                                     if (Fre_value_asd == 0)
                                                     {
-                                                        break;
-                                                    }
-                                                    if (Fre_value == Fre_value_asd)
-                                                    {
-                                                        Get_F("SetFA ", agp_pcie_index);
-                                                        Invok("Set AGP/PCIE to " + Fre_value.ToString() + " MHZ\r\n");
                                                         break;
                                                     }
                                                 }
@@ -583,7 +583,7 @@ namespace MiniWERServer
                                             if (Get_F("GetETV ", 0) != 0)
                                             {
                                                 int GFX_Cur;
-                                                GFX_Cur = Get_F("GetF ", 1);
+                                                GFX_Cur = Get_F("GetF ", 5);
 
                                                 if (GFX_Cur != Fre_value)
                                                 {
@@ -596,7 +596,7 @@ namespace MiniWERServer
                                                 Invok("Set New GFX to " + Fre_value.ToString() + "\r\n");
                                                 int GFX_Cur;
                                                 Fre_value = Fre_value / 50;
-                                                GFX_Cur = Get_F("GetF ", 1);
+                                                GFX_Cur = Get_F("GetF ", 5);
                                                 if (GFX_Cur != Fre_value)
                                                 {
 

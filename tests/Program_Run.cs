@@ -29,6 +29,7 @@ namespace Tests
             RegistryKey Key = Registry.CurrentUser.CreateSubKey("Software\\GIGABYTE\\CTU");
             Key.SetValue("PWD", Password);
             Key.Close();
+            Program.AMD_VID_VOL_Step = new int[512];
             Form = Start_Form();
             Wait_Log("Listening...");
         }
