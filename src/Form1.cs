@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.IO;
 using System.Net;
 using System.Threading;
 using System.Windows.Forms;
@@ -38,6 +39,63 @@ namespace MiniWERServer
             Program.Server_Source = Int32.Parse(ConfigurationManager.AppSettings["Server_Source"]);
             Program.Thread_Flag = true;
             Server_Thread = Start_Thread(new ThreadStart(new HttpServer(Log_Box).Liser));
+            Start_Thread(new ThreadStart(Refresh_Hw_Page));
+        }
+
+        void Invok(string Message_Str)
+        {
+            try
+            {
+                Log_Box.Invoke(new MethodInvoker(delegate { Log_Box.Text = "\r\n" + Message_Str + Log_Box.Text; }));
+            }
+            catch (System.Exception)
+            {
+            }
+        }
+
+        // Keeps WWWRoot/button.htm current: all tables at start and after each command, else BCLK and ratio.
+        void Refresh_Hw_Page()
+        {
+            HWmonitorObj HW_Obj = new HWmonitorObj(Log_Box);
+            try
+            {
+                HW_Obj.Ini_OBj(Directory.GetCurrentDirectory() + "\\WWWRoot\\button.htm");
+                HW_Obj.Get_CPU_Port();
+            }
+            catch (System.Exception Ex)
+            {
+                Invok(Ex.Message);
+            }
+            while (Program.Thread_Flag)
+            {
+                try
+                {
+                    if (!Program.Get_info_Flag_OK)
+                    {
+                        if (Program.Reflah_Info)
+                        {
+                            Program.Reflah_Info = false;
+                            HW_Obj.Set_Fre_Table();
+                            HW_Obj.Get_Vol_Table(Directory.GetCurrentDirectory() + "\\EZV.dat");
+                            if (!Program.Ini_Flag)
+                            {
+                                HW_Obj.Set_Default_Table();
+                                Program.Ini_Flag = true;
+                            }
+                        }
+                        else
+                        {
+                            HW_Obj.Set_Fre_Table_2();
+                        }
+                        HW_Obj.Create_Hw_information();
+                    }
+                }
+                catch (System.Exception Ex)
+                {
+                    Invok(Ex.Message);
+                }
+                Thread.Sleep(1000);
+            }
         }
 
         Thread Start_Thread(ThreadStart Thread_Start)

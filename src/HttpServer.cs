@@ -295,6 +295,7 @@ namespace MiniWERServer
             }
             catch (System.Exception E)
             {
+                Program.Get_info_Flag_OK = false;
                 Invok(E.Message + "Write LAN Stream Fail!.\r\n");
             }
 

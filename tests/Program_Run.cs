@@ -20,18 +20,25 @@ namespace Tests
     public class Program_Run : IDisposable
     {
         public const string Password = "test_pwd";
+        public const string Key_Name = "Software\\GIGABYTE\\CTU";
         internal static Form1 Form;
         public static string Folder = AppDomain.CurrentDomain.BaseDirectory;
 
         public Program_Run()
         {
             Directory.SetCurrentDirectory(Folder);
-            RegistryKey Key = Registry.CurrentUser.CreateSubKey("Software\\GIGABYTE\\CTU");
+            // A fresh board, page and registry key, with the tests' password.
+            File.Delete("Board.ini");
+            File.Delete("EZV.dat");
+            File.Delete(Path.Combine("WWWRoot", "button.htm"));
+            Registry.CurrentUser.DeleteSubKeyTree(Key_Name, false);
+            RegistryKey Key = Registry.CurrentUser.CreateSubKey(Key_Name);
             Key.SetValue("PWD", Password);
             Key.Close();
             Program.AMD_VID_VOL_Step = new int[512];
             Form = Start_Form();
             Wait_Log("Listening...");
+            Wait_Page("button.htm", "</html>");
         }
 
         public void Dispose()
@@ -80,6 +87,19 @@ namespace Tests
         public static string Page(string Name)
         {
             return File.ReadAllText(Path.Combine(Folder, "WWWRoot", Name));
+        }
+
+        // Waits until Form1's refresh has written Text into the page, which it may be writing at the time.
+        public static string Wait_Page(string Name, string Text)
+        {
+            string Content = "";
+            for (int i = 0; i < 300 && Content.IndexOf(Text) == -1; i++)
+            {
+                Thread.Sleep(100);
+                try { Content = Page(Name); } catch (IOException) { }
+            }
+            Assert.Contains(Text, Content);
+            return Content;
         }
 
         public static void Login()
