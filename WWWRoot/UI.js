@@ -1,4 +1,4 @@
-// Draws the pages that the program writes: button.htm, the board's readings and tables with a form
+// Draws the pages that the program writes: Music.htm, and button.htm, the board's readings and tables with a form
 // for the commands that HttpServer.ProcessCommand parses.
 
 // Arguments in the order that HWmonitorObj.Create_Hw_information writes them.
@@ -55,3 +55,17 @@ function Show_Hw_Page() {
 window.onload = function () {
     if (typeof Fre_Table != "undefined") Show_Hw_Page();
 };
+
+// Music.htm: one entry for each .MP3 file that File_Search found, shown in Play_Area.
+function Ini_Music_Array(Path, File) {
+    this.Path = Path;
+    this.File = File;
+}
+
+function Show_Music() {
+    var k, Html = "";
+    for (k = 0; k < Music_Array.length; k++) {
+        Html += Music_Array[k].Path + " : " + Music_Array[k].File + "<br>";
+    }
+    document.getElementById("Play_Area").innerHTML = Html;
+}

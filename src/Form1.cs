@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -40,6 +41,29 @@ namespace MiniWERServer
             Program.Thread_Flag = true;
             Server_Thread = Start_Thread(new ThreadStart(new HttpServer(Log_Box).Liser));
             Start_Thread(new ThreadStart(Refresh_Hw_Page));
+            Socket Server_Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            for (int i = 0; i < Program.IP_Array_List.AddressList.Length; i++)
+            {
+                if (Program.IP_Array_List.AddressList[i].AddressFamily == AddressFamily.InterNetwork)
+                {
+                    Server_Socket.Bind(new IPEndPoint(Program.IP_Array_List.AddressList[i], Int32.Parse(ConfigurationManager.AppSettings["Socket_Port"])));
+                    break;
+                }
+            }
+            Server_Socket.Listen(10);
+            ServerSocketOBJ Socket_Obj = new ServerSocketOBJ();
+            Socket_Obj.Ini_ServerSocketOBJ(Server_Socket, Log_Box);
+            Start_Thread(new ThreadStart(Socket_Obj.HTTPSessionThread));
+            Write_Music_Page(ConfigurationManager.AppSettings["Music_Dir"]);
+        }
+
+        // WWWRoot/Music.htm lists the .MP3 files in the folders under Music_Dir.
+        internal void Write_Music_Page(string Music_Dir)
+        {
+            File_Search Music_Search = new File_Search();
+            Music_Search.Ini_Fille_Search(Directory.GetCurrentDirectory() + "\\WWWRoot\\Music.htm", Music_Dir);
+            Music_Search.DirSearch(Music_Dir);
+            Music_Search.Close_File();
         }
 
         void Invok(string Message_Str)

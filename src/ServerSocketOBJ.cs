@@ -120,8 +120,14 @@ private void Post_Text_Message()
 private void Invok(string Message_Str)
     {
 
+        try
+        {
             this.Post_Message_Str = "\r\n" + Message_Str;
             this.Message_Obj.Invoke(mi);
+        }
+        catch (Exception)
+        {
+        }
 
     }
 
@@ -211,8 +217,12 @@ private void Process_HTTP_Header (String [] strArray)
         String str_file;
         HWmonitorObj HW =new HWmonitorObj(Message_Obj);
         HW.Ini_OBj(httpRequest);
+        HW.Get_CPU_Port();
+        HW.Set_Fre_Table();
+        HW.Get_Vol_Table(System.IO.Directory.GetCurrentDirectory() + "\\EZV.dat");
+        HW.Create_Hw_information();
 
-        str_file = "";
+        str_file = System.IO.File.ReadAllText(httpRequest, Encoding.Default);
 
         String sContent = str_file;
 
@@ -288,7 +298,7 @@ private void Process_HTTP_Header (String [] strArray)
   {
     string sFull = System.IO.Path.GetFullPath(sPath);
     string sBase = System.IO.Path.GetFullPath(sDir);
-    if (!sBase.EndsWith("\\")) sBase += "\\";
+    if (!sBase.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) sBase += System.IO.Path.DirectorySeparatorChar;
     return sFull.StartsWith(sBase, StringComparison.OrdinalIgnoreCase);
   }
 

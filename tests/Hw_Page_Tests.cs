@@ -13,6 +13,10 @@ namespace Tests
         public void Form1_Keeps_The_Hardware_Page_Current()
         {
             File.Delete("EZV.dat");
+            // A file that can't be sent must not hold the refresh.
+            System.Net.HttpWebRequest Request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://127.0.0.1:18080/Missing.js");
+            Request.Timeout = 1000;
+            Assert.Throws<System.Net.WebException>(delegate () { Request.GetResponse(); });
             File.WriteAllText("Board.ini", "Fan=2345\nCPU_Temp=51\n");
             Program_Run.Wait_Page("button.htm", "var CPU_Fan_Value=2345;\r\nvar CPU_Temp_Value=51;");
             Program_Run.Login();
