@@ -44,6 +44,7 @@ namespace Tests
         public void Dispose()
         {
             Form.Invoke(new MethodInvoker(Form.Close));
+            Registry.CurrentUser.DeleteSubKeyTree(Key_Name, false);
         }
 
         static Form1 Start_Form()
