@@ -15,6 +15,8 @@ namespace MiniWERServer
     class HttpServer
     {
         private string Post_Message_Str = "";
+        // The session of the request being processed, from its SID cookie.
+        private string Session_ID = "";
         public Control Message_Obj;
         public MethodInvoker mi;
         public Send_INformation_Struct Send_Obj;
@@ -39,8 +41,11 @@ namespace MiniWERServer
         {
             try
             {
-              Post_Message_Str =  "\r\n" + Message_Str;
-                Message_Obj.Invoke(mi);
+                lock (mi)
+                {
+                    Post_Message_Str = "\r\n" + Message_Str;
+                    Message_Obj.Invoke(mi);
+                }
             }
             catch(System.Exception)
             {
@@ -147,7 +152,7 @@ namespace MiniWERServer
                             }
                             else if (Current_URI.IndexOf(".html") != -1 || Current_URI.IndexOf(".htm") != -1)
                             {
-                                if (Program.Logined == true)
+                                if (Program.Logined.Contains(Get_Session(Server_Request)))
                                 {
                                     Current_URI = Root + Server_Request.Url.AbsolutePath.Substring(1);
                                 }
@@ -167,6 +172,10 @@ namespace MiniWERServer
                         {
                             ResponseString = "";
                             ResponseString = ShowRequestData(Server_Request);
+                            if (Program.Logined.Contains(Session_ID))
+                            {
+                                Server_Context.Response.SetCookie(new Cookie("SID", Session_ID));
+                            }
 
                             Current_URI = Root + ResponseString;
 
@@ -297,12 +306,23 @@ namespace MiniWERServer
             {
                 Program.Get_info_Flag_OK = false;
                 Invok(E.Message + "Write LAN Stream Fail!.\r\n");
+                HttpListenerResponse Fail_Response = ((Send_INformation_Struct)Send_Obj_Thread_Obj).Server_Response;
+                try
+                {
+                    Fail_Response.StatusCode = (E is FileNotFoundException || E is DirectoryNotFoundException) ? 404 : 500;
+                    Fail_Response.Close();
+                }
+                catch (System.Exception)
+                {
+                    Fail_Response.Abort();
+                }
             }
 
         }
         public string ShowRequestData(HttpListenerRequest request)
         {
             String Response_Str = "";
+            Session_ID = Get_Session(request);
             if (!request.HasEntityBody)
             {
                 Invok("No client data was sent with the request.\r\n");
@@ -401,11 +421,11 @@ namespace MiniWERServer
                     }
                     if (Play_List_Nst != -1)
                     {
-                        Tmp_Str = Cmd_Array[i].Substring(Play_List_Nst + 11);
+                        Tmp_Str = Cmd_Array[i].Substring(Play_List_Nst + 10);
                     }
 
                 }
-                if (Program.Logined == true)
+                if (Program.Logined.Contains(Session_ID))
                 {
                     switch (Cmd)
                     {
@@ -425,7 +445,7 @@ namespace MiniWERServer
                                     else
                                     {
                                         Fre_value = -1;
-                                        Vol_Tmp = float.Parse(Tmp_Str);
+                                        Vol_Tmp = float.Parse(Tmp_Str, System.Globalization.CultureInfo.InvariantCulture);
                                     }
 
 
@@ -625,7 +645,7 @@ namespace MiniWERServer
                                         j = Vol_String[i].IndexOf("=");
                                         Tmp_Str = Vol_String[i].Substring(j + 1, Vol_String[i].Length - (j + 1));
                                         float Vol_Tmp;
-                                        Vol_Tmp = float.Parse(Tmp_Str);
+                                        Vol_Tmp = float.Parse(Tmp_Str, System.Globalization.CultureInfo.InvariantCulture);
                                         Tmp_Str = Vol_String[i].Substring(18, (j - 18));
                                         Vol_Nst = Int32.Parse(Tmp_Str);
 
@@ -650,7 +670,7 @@ namespace MiniWERServer
                                         j = Vol_String[i].IndexOf("=");
                                         Tmp_Str = Vol_String[i].Substring(j + 1, Vol_String[i].Length - (j + 1));
                                         float Vol_Tmp;
-                                        Vol_Tmp = float.Parse(Tmp_Str);
+                                        Vol_Tmp = float.Parse(Tmp_Str, System.Globalization.CultureInfo.InvariantCulture);
                                         Tmp_Str = Vol_String[i].Substring(18, (j - 18));
                                         Vol_Nst = Int32.Parse(Tmp_Str);
 
@@ -685,7 +705,7 @@ namespace MiniWERServer
                             }
                             else
                             {
-                                Program.Logined = true;
+                                Program.Logined.Add(Session_ID = New_Session());
                             }
                             break;
                         case 7://真實時變頻
@@ -709,7 +729,7 @@ namespace MiniWERServer
                     }
                     else
                     {
-                        Program.Logined = true;
+                        Program.Logined.Add(Session_ID = New_Session());
                     }
 
                 }
@@ -769,6 +789,21 @@ namespace MiniWERServer
         }
 
 
+        // The client's session from its SID cookie, "" when it sent none.
+        string Get_Session(HttpListenerRequest Request)
+        {
+            Cookie Session_Cookie = Request.Cookies["SID"];
+            return Session_Cookie == null ? "" : Session_Cookie.Value;
+        }
+
+        // A new random session, handed to the client as its SID cookie.
+        string New_Session()
+        {
+            byte[] Session_Bytes = new byte[16];
+            new System.Security.Cryptography.RNGCryptoServiceProvider().GetBytes(Session_Bytes);
+            return BitConverter.ToString(Session_Bytes).Replace("-", "");
+        }
+
         public Boolean Check_User( string UID,string  PWD)
         {
 
@@ -778,7 +813,8 @@ namespace MiniWERServer
             RegKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\GIGABYTE\\CTU");
 
             Reg_UID = RegKey.GetValue("UID", "").ToString(); 
-            Reg_Pwd = RegKey.GetValue("PWD", "default").ToString();
+            Reg_Pwd = RegKey.GetValue("PWD", System.Configuration.ConfigurationManager.AppSettings["Default_PWD"]).ToString();
+            RegKey.Close();
             if (PWD.CompareTo(Reg_Pwd) == 0)
             {
                 return true;

@@ -18,7 +18,7 @@ namespace MiniWERServer
         public static HttpListener listener;
         public static IPHostEntry IP_Array_List;
         public static Boolean Thread_Flag = true;
-        public static Boolean Logined = false;
+        public static System.Collections.Generic.List<string> Logined = new System.Collections.Generic.List<string>();
         public static Boolean Check_Set_PWD = false;
         public static String Host_Name;
         public static String POrt_Num;

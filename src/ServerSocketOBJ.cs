@@ -16,6 +16,7 @@ namespace MiniWERServer
            public string HttpMethod;
            public string URL_File;
            public string [] Query_str_Array;
+           public string Session_ID;
         };
 
         Socket serverSocket;
@@ -95,7 +96,7 @@ namespace MiniWERServer
         catch (Exception e1) 
         {
             this.Invok(e1.StackTrace.ToString());
-            if( (clientSocket != null) && clientSocket.Connected )
+            if (clientSocket != null)
             {
               clientSocket.Close();
             }
@@ -134,13 +135,13 @@ private void Invok(string Message_Str)
 
     private void ProcessRequest() 
   {
-    Byte[] bReceive = new Byte[1024];
+    Byte[] bReceive = new Byte[Math.Max(1024, clientSocket.Available)];
     string sBuffer = "";
     String sHttpCommand;
     
     try
     {
-      int iRecLengths = clientSocket.Receive(bReceive, 0, clientSocket.Available, System.Net.Sockets.SocketFlags.None);
+      int iRecLengths = clientSocket.Receive(bReceive, 0, bReceive.Length, System.Net.Sockets.SocketFlags.None);
       sBuffer = System.Text.Encoding.ASCII.GetString(bReceive, 0, iRecLengths );
       String sDirName = System.IO.Directory.GetCurrentDirectory() + "\\WWWRoot\\";
       String sRequest = "index.html"; 
@@ -182,8 +183,7 @@ private void Invok(string Message_Str)
     catch (Exception e1)
     {
         this.Invok("Exception: " + e1.StackTrace.ToString());
-        if( clientSocket.Connected )
-          clientSocket.Close();
+        clientSocket.Close();
     }
   }
 
@@ -204,6 +204,19 @@ private void Process_HTTP_Header (String [] strArray)
         Request_Info.URL_File = Head_Cmd_Array_1[1].Trim().ToLower();
     }
    
+    // The client's session from its Cookie header's SID, as HttpServer hands it out at login.
+    Request_Info.Session_ID = "";
+    foreach (string Header_Str in strArray)
+    {
+        if (Header_Str.StartsWith("Cookie:", StringComparison.OrdinalIgnoreCase))
+        {
+            foreach (string Cookie_Str in Header_Str.Substring(7).Split(';'))
+            {
+                if (Cookie_Str.Trim().StartsWith("SID=")) Request_Info.Session_ID = Cookie_Str.Trim().Substring(4);
+            }
+        }
+    }
+
     if( strArray[strArray.Length-1].IndexOf(":",0) == -1)
     {
         Request_Info.Query_str_Array = strArray[strArray.Length-1].Trim().Split(" ".ToCharArray());
@@ -244,8 +257,7 @@ private void Process_HTTP_Header (String [] strArray)
     catch (Exception e1)
     {
         this.Invok("Exception: " + e1.StackTrace.ToString());
-        if (clientSocket.Connected)
-            clientSocket.Close();
+        clientSocket.Close();
     }
   }
 
@@ -287,8 +299,7 @@ private void Process_HTTP_Header (String [] strArray)
     }
     catch (Exception e1) {
         this.Invok("Exception: " + e1.StackTrace.ToString());
-        if (clientSocket.Connected)
-            clientSocket.Close();
+        clientSocket.Close();
     }
   }
 
@@ -380,6 +391,11 @@ private void Process_HTTP_Header (String [] strArray)
         switch (int_CMD)
         {
             case 0:
+                if (!Program.Logined.Contains(Request_Info.Session_ID))
+                {
+                    Gotopage = "index.html";
+                    break;
+                }
                 this.Invok ("Set FSB to" + int_VALUE.ToString() + "\r\n");
                 Tune Tune_Obj=new Tune();
                 Tune_Obj.Set_FSB ( int_VALUE);
@@ -404,6 +420,7 @@ private void Process_HTTP_Header (String [] strArray)
     catch (Exception e1) 
     {
         this.Invok( e1.Message );
+        clientSocket.Close();
     }
   }
         

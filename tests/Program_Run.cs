@@ -23,6 +23,8 @@ namespace Tests
         public const string Key_Name = "Software\\GIGABYTE\\CTU";
         internal static Form1 Form;
         public static string Folder = AppDomain.CurrentDomain.BaseDirectory;
+        // The tests' browser: it keeps the SID cookie that the login hands out; a new one logs out.
+        public static CookieContainer Cookies = new CookieContainer();
 
         public Program_Run()
         {
@@ -77,12 +79,12 @@ namespace Tests
 
         public static string Get(string Path)
         {
-            return new WebClient().DownloadString("http://127.0.0.1:18080" + Path);
+            return new Browser().DownloadString("http://127.0.0.1:18080" + Path);
         }
 
         public static string Post(string Body)
         {
-            return new WebClient().UploadString("http://127.0.0.1:18080/", Body);
+            return new Browser().UploadString("http://127.0.0.1:18080/", Body);
         }
 
         public static string Page(string Name)
@@ -106,6 +108,21 @@ namespace Tests
         public static void Login()
         {
             Assert.Equal(Page("index.html"), Post("CMD=6&PWD=" + Password + "&GOTO=index.html"));
+        }
+
+        public static string Session()
+        {
+            return Cookies.GetCookies(new Uri("http://127.0.0.1:18080/"))["SID"].Value;
+        }
+
+        class Browser : WebClient
+        {
+            protected override WebRequest GetWebRequest(Uri Address)
+            {
+                HttpWebRequest Request = (HttpWebRequest)base.GetWebRequest(Address);
+                Request.CookieContainer = Cookies;
+                return Request;
+            }
         }
     }
 }

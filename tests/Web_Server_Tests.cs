@@ -21,7 +21,7 @@ namespace Tests
         [Fact]
         public void Pages_Need_Login_Other_Files_Do_Not_And_Paths_Stay_Under_WWWRoot()
         {
-            Program.Logined = false;
+            Program_Run.Cookies = new CookieContainer();
             Assert.Equal(Program_Run.Page("index.html"), Program_Run.Get("/Fail_login.html"));
             Assert.Equal(Program_Run.Page("UI.js"), Program_Run.Get("/UI.js"));
             Program_Run.Login();
@@ -32,12 +32,14 @@ namespace Tests
         [Fact]
         public void Login_Checks_The_Stored_Password()
         {
-            Program.Logined = false;
+            Program_Run.Cookies = new CookieContainer();
             Assert.Equal(Program_Run.Page("Fail_login.html"), Program_Run.Post("CMD=6&PWD=wrong&GOTO=index.html"));
-            Assert.False(Program.Logined);
+            Assert.Equal(Program_Run.Page("index.html"), Program_Run.Get("/Fail_login.html"));
             Program_Run.Login();
-            Assert.True(Program.Logined);
             Assert.Equal(Program_Run.Page("Fail_login.html"), Program_Run.Get("/Fail_login.html"));
+            // The login holds for its own client only.
+            Assert.Equal(Program_Run.Page("index.html"), new WebClient().DownloadString("http://127.0.0.1:18080/Fail_login.html"));
+            Assert.Equal(Program_Run.Page("Fail_login.html"), new WebClient().UploadString("http://127.0.0.1:18080/", "CMD=7&GOTO=index.html"));
         }
     }
 }
