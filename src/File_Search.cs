@@ -66,11 +66,13 @@ namespace MiniWERServer
                  FileInfo fi_1;
                  foreach (string d in Directory.GetDirectories(sDir))
                  {
+                     try
+                     {
                      foreach (string f in Directory.GetFiles(d, "*.MP3"))
                      {
                          fi_1 = new FileInfo(f);
                          Music_File_str = fi_1.Name.Replace("'", "\\'");
-                         Music_path_str = d.Replace("\\", "\\\\");
+                         Music_path_str = d.Replace("\\", "\\\\").Replace("'", "\\'");
                          File_Info_Str = "Music_Array[" + Dir_Num;
                          File_Info_Str += "] = new Ini_Music_Array('";
                          File_Info_Str += Music_path_str;
@@ -80,6 +82,11 @@ namespace MiniWERServer
                          File_in_Byte = Encoding.Default.GetBytes(File_Info_Str);
                          Music_File.Write(File_in_Byte, 0, File_in_Byte.Length);
                          Dir_Num++;
+                     }
+                     }
+                     catch (System.Exception excpt)
+                     {
+                         Console.WriteLine(excpt.Message);
                      }
                      DirSearch(d);
                  }

@@ -237,7 +237,7 @@ namespace MiniWERServer
                 // The first character is dropped before parsing, then the value is scaled by 1000
                 // and truncated. "1.250" gives 1250, and 1.2345 would give 1234.
                 Value_String = Value_String.Remove(0, 1);
-                Temp_Value_float = float.Parse(Value_String);
+                Temp_Value_float = float.Parse(Value_String, System.Globalization.CultureInfo.InvariantCulture);
                 Temp_Value_float *= 1000;
                 Value_Int = (int)Temp_Value_float;
             }
@@ -252,8 +252,8 @@ namespace MiniWERServer
             a_Create_Message_Information += "var Sys_TempValue=" + Value_Int.ToString() + ";\r\n";
 
             #region  获取系统信息
-            a_Create_Message_Information += "var M_Name='" + Get_System_Info(0) + "';\r\n";
-            a_Create_Message_Information += "var User_Name='" + Get_System_Info(1) + "';\r\n";
+            a_Create_Message_Information += "var M_Name='" + Get_System_Info(0).Replace("'", "\\'") + "';\r\n";
+            a_Create_Message_Information += "var User_Name='" + Get_System_Info(1).Replace("'", "\\'") + "';\r\n";
             a_Create_Message_Information += "var OS_Ver='" + Get_System_Info(2) + "';\r\n";
             a_Create_Message_Information += "var OS_Tick='" + Get_System_Info(3) + "';\r\n";
             #endregion
@@ -271,13 +271,13 @@ namespace MiniWERServer
             // Vol_Current, bounds inclusive, checked in order. If no range holds it, range 0's
             // Step is used, and 1000 when the device has no ranges. Example: ranges 800..1200 step
             // 5 and 1200..1600 step 10 give step 10 for 1300, step 5 for 1200 (first match), and
-            // step 5 for 1700.
+            // step 5 for 1700. A device with no ranges shows low and max 0 and precision 1000.
             for (k = 0; k < EVDT_Table.Vol_Device_Num; k++)
             {
                 Device_Name = EVDT_Table.Vol_Device_Array[k].Device_Name;
-                Voc_L = EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[0].Vol_Low;
-                Voc_H = EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[EVDT_Table.Vol_Device_Array[k].Vol_Step_Num - 1].Vol_Max;
-                Voc_precise = EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[0].Vol_Precision;
+                Voc_L = EVDT_Table.Vol_Device_Array[k].Vol_Step_Num > 0 ? EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[0].Vol_Low : 0;
+                Voc_H = EVDT_Table.Vol_Device_Array[k].Vol_Step_Num > 0 ? EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[EVDT_Table.Vol_Device_Array[k].Vol_Step_Num - 1].Vol_Max : 0;
+                Voc_precise = EVDT_Table.Vol_Device_Array[k].Vol_Step_Num > 0 ? EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[0].Vol_Precision : 1000;
                 Voc_Value = EVDT_Table.Vol_Device_Array[k].Vol_Current;
 
                 if (EVDT_Table.Vol_Device_Array[k].Vol_Step_Num > 0)
@@ -348,9 +348,9 @@ namespace MiniWERServer
                 for (k = 0; k < EVDT_Table.Vol_Device_Num; k++)
                 {
                     Device_Name = EVDT_Table.Vol_Device_Array[k].Device_Name;
-                    Voc_L = EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[0].Vol_Low;
-                    Voc_H = EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[EVDT_Table.Vol_Device_Array[k].Vol_Step_Num - 1].Vol_Max;
-                    Voc_precise = EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[0].Vol_Precision;
+                    Voc_L = EVDT_Table.Vol_Device_Array[k].Vol_Step_Num > 0 ? EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[0].Vol_Low : 0;
+                    Voc_H = EVDT_Table.Vol_Device_Array[k].Vol_Step_Num > 0 ? EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[EVDT_Table.Vol_Device_Array[k].Vol_Step_Num - 1].Vol_Max : 0;
+                    Voc_precise = EVDT_Table.Vol_Device_Array[k].Vol_Step_Num > 0 ? EVDT_Table.Vol_Device_Array[k].Vol_Step_Array[0].Vol_Precision : 1000;
                     // -1 here means no stored default for this key.
                     if((Voc_Value = Get_Default_Table("Vol_" + k.ToString())) == -1)
                     {
@@ -461,14 +461,14 @@ namespace MiniWERServer
                     uptime = (UInt32)Environment.TickCount & 0x7fffffff;
                     uptime /= 1000;
 
-                    if (uptime > 3600)
+                    if (uptime >= 3600)
                     {
                         h = uptime / 3600;
                         uptime %= 3600;
                         m = uptime / 60;
                         s = uptime % 60;
                     }
-                    else if (uptime > 60)
+                    else if (uptime >= 60)
                     {
                         h = 0;
                         m = uptime / 60;
@@ -537,9 +537,9 @@ namespace MiniWERServer
             {
                 Tuner_Obj.Get_Tuner_Vol();
                 String Write_xs_file = System.IO.File.ReadAllText(Defaule_Vol_File_Name, System.Text.Encoding.Default);
-                // The array is sized by character count, which is at least twice the number of
-                // decoded bytes, so j stays in range. The bytes past j stay zero.
-                Vol_Tab_Array = new byte[Write_xs_file.Length];
+                // The array is sized by the count of characters other than CR and LF, twice the
+                // number of decoded bytes, so j stays in range and Set_Vol_File writes them all.
+                Vol_Tab_Array = new byte[Write_xs_file.Replace("\r", "").Replace("\n", "").Length];
                 i = 0; j = 0;
                 
                 // Two hex characters make one byte, and CR or LF characters are skipped one at a
@@ -577,8 +577,8 @@ namespace MiniWERServer
                     EVDT_Table.Vol_Device_Array[i].Device_Name = device_names[i];
                     EVDT_Table.Vol_Device_Array[i].Vol_Current = Get_F("GetOV ", i + 1, 0);
                     // Program.Goble_EVT_Table is filled only on the first call, while its device
-                    // count is still 0. Later calls take the cached device array instead of
-                    // querying the list again.
+                    // count is still 0. Later calls keep the current value just read and take the
+                    // cached ranges instead of querying the list again.
                     if (Program.Goble_EVT_Table.Vol_Device_Num == 0)
                     {
                         // Entry 0 of the list is the maximum, and entries are read until the
@@ -626,7 +626,8 @@ namespace MiniWERServer
                     }
                     else
                     {
-                        EVDT_Table.Vol_Device_Array = Program.Goble_EVT_Table.Vol_Device_Array;
+                        EVDT_Table.Vol_Device_Array[i].Vol_Step_Num = Program.Goble_EVT_Table.Vol_Device_Array[i].Vol_Step_Num;
+                        EVDT_Table.Vol_Device_Array[i].Vol_Step_Array = Program.Goble_EVT_Table.Vol_Device_Array[i].Vol_Step_Array;
                     }
                 }
             }
@@ -1443,6 +1444,7 @@ namespace MiniWERServer
                 {
                     Retern_Val = -1;
                 }
+                sytem_Key.Close();
             }
             else
             {

@@ -74,6 +74,10 @@ namespace Tests
             File.WriteAllText("Board.ini", "SupEV=0\n");
             Post_Command("CMD=1&Current_Vol__Input0=0.14");
             Assert.Equal(140, Board.Get_F("GetOV ", 1, 0));
+            // A later read takes the current value from the board, not from the cached ranges.
+            File.WriteAllText("Board.ini", "SupEV=0\nOV1=130\n");
+            Board.Get_Vol_Table(Path.Combine(Program_Run.Folder, "EZV.dat"));
+            Assert.Equal(130, Board.EVDT_Table.Vol_Device_Array[0].Vol_Current);
         }
 
         [Fact]

@@ -16,7 +16,8 @@ namespace Tests
             // A file that can't be sent must not hold the refresh.
             System.Net.HttpWebRequest Request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("http://127.0.0.1:18080/Missing.js");
             Request.Timeout = 1000;
-            Assert.Throws<System.Net.WebException>(delegate () { Request.GetResponse(); });
+            System.Net.WebException Ex = Assert.Throws<System.Net.WebException>(delegate () { Request.GetResponse(); });
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, ((System.Net.HttpWebResponse)Ex.Response).StatusCode);
             File.WriteAllText("Board.ini", "Fan=2345\nCPU_Temp=51\n");
             Program_Run.Wait_Page("button.htm", "var CPU_Fan_Value=2345;\r\nvar CPU_Temp_Value=51;");
             Program_Run.Login();
@@ -84,14 +85,29 @@ namespace Tests
         [Fact]
         public void Voltage_Step_Comes_From_The_First_Range_That_Holds_It_Else_Range_0()
         {
-            HW.EVDT_Table.Vol_Device_Array = new HWmonitorObj.Vol_Device_Class[] { Device("A", 1300), Device("B", 1200), Device("C", 1700) };
-            HW.EVDT_Table.Vol_Device_Num = 3;
+            HWmonitorObj.Vol_Device_Class No_Ranges = new HWmonitorObj.Vol_Device_Class { Device_Name = "D", Vol_Current = 1100, Vol_Step_Array = new HWmonitorObj.Vol_Step_Table[0] };
+            HW.EVDT_Table.Vol_Device_Array = new HWmonitorObj.Vol_Device_Class[] { Device("A", 1300), Device("B", 1200), Device("C", 1700), No_Ranges };
+            HW.EVDT_Table.Vol_Device_Num = 4;
             HW.Hw_File_Name = Path.Combine(Program_Run.Folder, "Step_Test.htm");
             HW.Create_Hw_information();
             string Content = File.ReadAllText(HW.Hw_File_Name);
             Assert.Contains("EVDT_Table[0]=new Ini_EVDT('A',1600,800,1300,1000,10,0);", Content);
             Assert.Contains("EVDT_Table[1]=new Ini_EVDT('B',1600,800,1200,1000,5,1);", Content);
             Assert.Contains("EVDT_Table[2]=new Ini_EVDT('C',1600,800,1700,1000,5,2);", Content);
+            Assert.Contains("EVDT_Table[3]=new Ini_EVDT('D',0,0,1100,1000,1000,3);", Content);
+        }
+
+        [Fact]
+        public void Vcore_Text_Reads_Alike_In_A_Comma_Culture()
+        {
+            File.WriteAllText("Board.ini", "HWM_Text=1\nVcore=1250\n");
+            HW.EVDT_Table.Vol_Device_Array = new HWmonitorObj.Vol_Device_Class[0];
+            HW.Hw_File_Name = Path.Combine(Program_Run.Folder, "Culture_Test.htm");
+            System.Globalization.CultureInfo Culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { HW.Create_Hw_information(); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = Culture; }
+            Assert.Contains("var Vcore_Value=1250;", File.ReadAllText(HW.Hw_File_Name));
         }
 
         [Fact]
